@@ -5,7 +5,7 @@ namespace CydeTra;
 
 public class Program
 {
-    private static void Main(string[] args)
+    private static int Main(string[] args)
     {
         CommandApp app = new();
 
@@ -25,8 +25,6 @@ public class Program
                 .WithExample(["update", "123456", "--description", "\"My updated workshop example\"", "--visibility", "Public"]);
         });
 
-        // The exit code from the chosen command is discarded, so the process exit status does not
-        // carry the -1 failures.
-        app.Run(args);
+        return app.Run(args);
     }
 }

@@ -21,35 +21,35 @@ public class CreateUpdateSettings : CommandSettings
     /// Defaults to Private, and since it is always applied, omitting it on update makes an item
     /// Private.
     /// </summary>
-    [CommandOption("--visibility", IsRequired = false)]
+    [CommandOption("--visibility", isRequired: false)]
     [Description("The visibility of the workshop.  Must be Public, FriendsOnly, Private, or Unlisted")]
     public WorkshopVisibility Visibility { get; set; } = WorkshopVisibility.Private;
 
-    [CommandOption("--title", IsRequired = false)]
+    [CommandOption("--title", isRequired: false)]
     [Description("The title")]
     public string? Title { get; set; }
 
-    [CommandOption("--description", IsRequired = false)]
+    [CommandOption("--description", isRequired: false)]
     [Description("The description")]
     public string? Description { get; set; }
 
-    [CommandOption("--language", IsRequired = false)]
+    [CommandOption("--language", isRequired: false)]
     [Description(
         "The language code.  Must be an API language code from https://partner.steamgames.com/doc/store/localization#supported_languages")]
     public string? Language { get; set; }
 
-    [CommandOption("--item-preview", IsRequired = false)]
+    [CommandOption("--item-preview", isRequired: false)]
     [Description("Absolute path to the preview image.  Suggested formats are JPG, PNG, and GIF")]
     public string? ItemPreview { get; set; }
 
-    [CommandOption("--item-content", IsRequired = false)]
+    [CommandOption("--item-content", isRequired: false)]
     [Description("Absolute path to the workshop content.")]
     public string? ItemContent { get; set; }
 
     /// <summary>
     /// Defaults to an empty array so Tags.Length checks never meet null.
     /// </summary>
-    [CommandOption("--tags", IsRequired = false)]
+    [CommandOption("--tags", isRequired: false)]
     [Description("One or more tags to assign to the workshop")]
     public string[] Tags { get; set; } = [];
 }

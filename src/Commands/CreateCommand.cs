@@ -33,6 +33,7 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
             return -1;
         }
 
+        settings.Visibility ??= CreateUpdateSettings.WorkshopVisibility.Private;
         PublishedFileId_t updateReturn = await UpdateSteamItem(createReturn, settings);
         if (updateReturn == PublishedFileId_t.Invalid)
         {
@@ -143,15 +144,14 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
             return PublishedFileId_t.Invalid;
         }
 
-        // Visibility is always sent, so an update without --visibility resets the item to Private.
-        if (!SteamUGC.SetItemVisibility(createHandle, (ERemoteStoragePublishedFileVisibility)settings.Visibility))
+        if (settings.Visibility.HasValue && !SteamUGC.SetItemVisibility(createHandle, (ERemoteStoragePublishedFileVisibility)settings.Visibility))
         {
             Console.WriteLine("SteamUGC.SetItemVisibility failed");
             return PublishedFileId_t.Invalid;
         }
 
-        // The change note is always this fixed text, whatever was changed.
-        SteamAPICall_t submitHandle = SteamUGC.SubmitItemUpdate(createHandle, "Added title");
+        // No change note is sent, since it would have to say what was changed.
+        SteamAPICall_t submitHandle = SteamUGC.SubmitItemUpdate(createHandle, "");
         CallResult<SubmitItemUpdateResult_t> callResult = CallResult<SubmitItemUpdateResult_t>.Create(OnSubmitItemUpdate);
         callResult.Set(submitHandle, null);
 

@@ -18,12 +18,11 @@ public class CreateUpdateSettings : CommandSettings
     }
 
     /// <summary>
-    /// Defaults to Private, and since it is always applied, omitting it on update makes an item
-    /// Private.
+    /// Create makes the item Private when this is left out; update then keeps the item's visibility.
     /// </summary>
     [CommandOption("--visibility", isRequired: false)]
     [Description("The visibility of the workshop.  Must be Public, FriendsOnly, Private, or Unlisted")]
-    public WorkshopVisibility Visibility { get; set; } = WorkshopVisibility.Private;
+    public WorkshopVisibility? Visibility { get; set; }
 
     [CommandOption("--title", isRequired: false)]
     [Description("The title")]

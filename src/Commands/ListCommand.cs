@@ -47,6 +47,7 @@ public class ListCommand : AsyncCommand
         if (bIOFailure)
         {
             Console.WriteLine("Failed to list UGC items");
+            SteamUGC.ReleaseQueryUGCRequest(param.m_handle);
             _callReturnSource.SetResult(-1);
             return;
         }
@@ -60,7 +61,7 @@ public class ListCommand : AsyncCommand
             }
         }
 
-        // The query handle is not released here, so each run leaves it open until shutdown.
+        SteamUGC.ReleaseQueryUGCRequest(param.m_handle);
         _callReturnSource.SetResult(0);
     }
 

@@ -25,7 +25,8 @@ public class SteamRunner
         }
 
         _cancelSteam = new CancellationTokenSource();
-        _steamTask = Task.Run(() => SteamTask(_cancelSteam.Token));
+        var token = _cancelSteam.Token;
+        _steamTask = Task.Run(() => SteamTask(token));
         return true;
     }
 

@@ -110,6 +110,8 @@ public static class SteamUGC
         return true;
     }
 
+    public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle) => _queries.Remove(handle);
+
     internal static void Load()
     {
         _items = File.Exists(WorkshopFile) ? JsonSerializer.Deserialize<List<Item>>(File.ReadAllText(WorkshopFile), Options)! : [];

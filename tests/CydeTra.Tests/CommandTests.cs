@@ -63,6 +63,9 @@ public class CommandTests : IDisposable
         var workshop = Workshop();
         Assert.Matches("\"Tags\": \\[\\s*\"x\"", workshop);
         Assert.Contains("\"Visibility\": \"Public\"", workshop);
+
+        Assert.Equal(0, Run("update", "1", "--description", "d").Exit);
+        Assert.Contains("\"Visibility\": \"Public\"", Workshop());
     }
 
     [Theory]

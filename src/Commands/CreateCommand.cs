@@ -92,8 +92,8 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
     /// </summary>
     protected async Task<PublishedFileId_t> UpdateSteamItem(PublishedFileId_t workshopId, T settings)
     {
-        var createHandle = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), workshopId);
-        if (createHandle == UGCUpdateHandle_t.Invalid)
+        var updateHandle = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), workshopId);
+        if (updateHandle == UGCUpdateHandle_t.Invalid)
         {
             Console.WriteLine("SteamUGC.StartItemUpdate returned an invalid handle");
             return PublishedFileId_t.Invalid;
@@ -103,19 +103,19 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
         // on those paths.
         _updateSteamItemFinished = new TaskCompletionSource<PublishedFileId_t>();
 
-        if (!string.IsNullOrEmpty(settings.Title) && !SteamUGC.SetItemTitle(createHandle, settings.Title))
+        if (!string.IsNullOrEmpty(settings.Title) && !SteamUGC.SetItemTitle(updateHandle, settings.Title))
         {
             Console.WriteLine("SteamUGC.SetItemTitle failed");
             return PublishedFileId_t.Invalid;
         }
 
-        if (!string.IsNullOrEmpty(settings.Description) && !SteamUGC.SetItemDescription(createHandle, settings.Description))
+        if (!string.IsNullOrEmpty(settings.Description) && !SteamUGC.SetItemDescription(updateHandle, settings.Description))
         {
             Console.WriteLine("SteamUGC.SetItemDescription failed");
             return PublishedFileId_t.Invalid;
         }
 
-        if (!string.IsNullOrEmpty(settings.Language) && !SteamUGC.SetItemUpdateLanguage(createHandle, settings.Language))
+        if (!string.IsNullOrEmpty(settings.Language) && !SteamUGC.SetItemUpdateLanguage(updateHandle, settings.Language))
         {
             Console.WriteLine("SteamUGC.SetItemUpdateLanguage failed");
             return PublishedFileId_t.Invalid;
@@ -124,7 +124,7 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
         // Tags are set only when at least one is given, so an update cannot clear existing tags.
         if (settings.Tags.Length > 0)
         {
-            if (!SteamUGC.SetItemTags(createHandle, settings.Tags))
+            if (!SteamUGC.SetItemTags(updateHandle, settings.Tags))
             {
                 Console.WriteLine("SteamUGC.SetItemTags failed");
                 return PublishedFileId_t.Invalid;
@@ -132,26 +132,26 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
         }
 
         // Relative paths are resolved against the current directory before being passed to Steam.
-        if (!string.IsNullOrEmpty(settings.ItemPreview) && !SteamUGC.SetItemPreview(createHandle, Path.GetFullPath(settings.ItemPreview)))
+        if (!string.IsNullOrEmpty(settings.ItemPreview) && !SteamUGC.SetItemPreview(updateHandle, Path.GetFullPath(settings.ItemPreview)))
         {
             Console.WriteLine("SteamUGC.SetItemPreview failed");
             return PublishedFileId_t.Invalid;
         }
 
-        if (!string.IsNullOrEmpty(settings.ItemContent) && !SteamUGC.SetItemContent(createHandle, Path.GetFullPath(settings.ItemContent)))
+        if (!string.IsNullOrEmpty(settings.ItemContent) && !SteamUGC.SetItemContent(updateHandle, Path.GetFullPath(settings.ItemContent)))
         {
             Console.WriteLine("SteamUGC.SetItemContent failed");
             return PublishedFileId_t.Invalid;
         }
 
-        if (settings.Visibility.HasValue && !SteamUGC.SetItemVisibility(createHandle, (ERemoteStoragePublishedFileVisibility)settings.Visibility))
+        if (settings.Visibility.HasValue && !SteamUGC.SetItemVisibility(updateHandle, (ERemoteStoragePublishedFileVisibility)settings.Visibility))
         {
             Console.WriteLine("SteamUGC.SetItemVisibility failed");
             return PublishedFileId_t.Invalid;
         }
 
         // No change note is sent, since it would have to say what was changed.
-        SteamAPICall_t submitHandle = SteamUGC.SubmitItemUpdate(createHandle, "");
+        SteamAPICall_t submitHandle = SteamUGC.SubmitItemUpdate(updateHandle, "");
         CallResult<SubmitItemUpdateResult_t> callResult = CallResult<SubmitItemUpdateResult_t>.Create(OnSubmitItemUpdate);
         callResult.Set(submitHandle, null);
 

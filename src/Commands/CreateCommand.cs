@@ -59,8 +59,7 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
         // TaskCompletionSource from the pump thread.
         CallResult<CreateItemResult_t> callResult = CallResult<CreateItemResult_t>.Create(OnCreateItem);
         callResult.Set(createHandle, null);
-        var returnId = await _createSteamItemFinished.Task;
-        return returnId;
+        return await _createSteamItemFinished.Task;
     }
 
     /// <summary>
@@ -155,8 +154,7 @@ public class CreateCommand<T> : AsyncCommand<T> where T : CreateUpdateSettings
         CallResult<SubmitItemUpdateResult_t> callResult = CallResult<SubmitItemUpdateResult_t>.Create(OnSubmitItemUpdate);
         callResult.Set(submitHandle, null);
 
-        var returnValue = await _updateSteamItemFinished.Task;
-        return returnValue;
+        return await _updateSteamItemFinished.Task;
     }
 
     /// <summary>
